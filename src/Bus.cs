@@ -1,0 +1,5 @@
+using UnityEngine;
+
+// The bus prefab that SceneManager.StartEnding clones and drives.
+public class Bus : MonoBehaviour {
+}
