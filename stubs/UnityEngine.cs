@@ -8,7 +8,7 @@ using System.Reflection;
 
 namespace UnityEngine {
 	public class Object {
-		public string name;
+		public virtual string name { get; set; }
 		internal bool dead;
 		internal virtual bool Alive => !dead;
 		public static implicit operator bool(Object obj) => obj != null && obj.Alive;
@@ -90,6 +90,7 @@ namespace UnityEngine {
 
 	public class Component : Object {
 		public GameObject gameObject { get; internal set; }
+		public override string name { get => gameObject.name; set => gameObject.name = value; }
 		internal override bool Alive => !dead && gameObject;
 		public Transform transform => gameObject.transform;
 		public Collider2D collider2D => gameObject.collider2D;
@@ -124,7 +125,7 @@ namespace UnityEngine {
 		public void Translate(Vector3 translation) {
 			position += translation;
 		}
-		public Transform FindChild(string name) => Children().FirstOrDefault(t => t.gameObject.name == name);
+		public Transform FindChild(string name) => Children().FirstOrDefault(t => t.name == name);
 		internal List<Transform> Children() => GameObject.all.Where(g => g.transform.parent == this).Select(g => g.transform).ToList();
 	}
 
@@ -146,7 +147,7 @@ namespace UnityEngine {
 		// Resumes each coroutine whose wait is over; one whose behaviour is gone ends.
 		internal static void Resume() {
 			foreach (var r in routines.ToList()) {
-				if (r.owner && (r.frame == Time.frameCount || Time.time < r.at - 0.001f)) continue;
+				if (r.owner && (r.frame == Time.frameCount || Time.time < r.at)) continue;
 				routines.Remove(r);
 				if (r.owner) r.owner.StartCoroutine(r.routine);
 			}
@@ -228,7 +229,8 @@ namespace UnityEngine {
 		public static int RandomRange(int min, int max) => Range(min, max);
 	}
 	public static class Time {
-		public static float deltaTime = 0.02f;
+		// A frame of 1/64 s keeps game time exact in floats.
+		public static float deltaTime = 1f / 64;
 		public static int frameCount;
 		public static float time => frameCount * deltaTime;
 	}
