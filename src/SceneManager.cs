@@ -446,10 +446,9 @@ public class SceneManager : MonoBehaviour {
 		} else {
 			mainCamera.GetComponent<Camera>().backgroundColor = stormColor;
 		}
-		// The next strike comes after 45 to 59 whole seconds, and only if weatherType is Rain at
-		// that moment.
+		// The next strike comes after 45 to 59 whole seconds, and only if the storm still lasts.
 		yield return new WaitForSeconds(Random.Range(45, 60));
-		if (weatherType == WeatherTypes.Rain) StartCoroutine(TriggerLightning());
+		if (weatherType == WeatherTypes.Storm) StartCoroutine(TriggerLightning());
 	}
 
 	bool BlackoutOn() {

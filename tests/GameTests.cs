@@ -143,6 +143,25 @@ public class GameTests {
 		Assert.Equal(7, Levels().Count);
 	}
 
+	// Counts the lightning flashes, three a strike, over the given game time.
+	int Flashes(float seconds) {
+		int flashes = 0;
+		for (var white = true; seconds > 0; seconds -= Time.deltaTime) {
+			Application.Advance(Time.deltaTime);
+			if (!white && Background.Equals(Color.white)) flashes++;
+			white = Background.Equals(Color.white);
+		}
+		return flashes;
+	}
+
+	[Fact]
+	public void LightningStrikesAgainInAStormButNotInTheRainAfter() {
+		scene.StartCoroutine(scene.StartLevel(3));
+		Assert.Equal(5, Flashes(61));
+		scene.StartCoroutine(scene.StartLevel(0));
+		Assert.Equal(0, Flashes(60));
+	}
+
 	[Fact]
 	public void SetSignTextAndSpawnBallAt() {
 		scene.SetSignText("Station #9");
