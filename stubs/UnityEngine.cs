@@ -21,6 +21,7 @@ namespace UnityEngine {
 			clone.components = source.components.Select(c => {
 				var copy = (Component)c.MemberwiseClone();
 				copy.gameObject = clone;
+				if (copy is MonoBehaviour behaviour) behaviour.awoken = behaviour.started = false;
 				return copy;
 			}).ToList();
 			GameObject.all.Add(clone);
