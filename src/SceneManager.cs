@@ -110,7 +110,7 @@ public class SceneManager : MonoBehaviour {
 			currentScene = scenes[Random.RandomRange(0, scenes.Count)];
 			StartCoroutine(StartLevel(currentScene));
 		} else {
-			Destroy(spawnedCharacter);
+			Destroy(spawnedCharacter.gameObject);
 			StartEnding();
 		}	
 	}
@@ -356,11 +356,14 @@ public class SceneManager : MonoBehaviour {
 			dir = 1;
 			rat.Sprite.FlipX = true;
 		}
+		// A new walk ends the one before it, so only one walk chain runs.
+		StopCoroutine("FinishRat");
+		HOTween.Kill(rat.transform);
 		rat.Play();
 		// SpeedBased makes 10 a speed in units per second, not a duration. The integer Range gives
 		// 3 to 14 units, so a 12-unit walk takes 1.2 s.
 		HOTween.To(rat.transform, 10f, new TweenParms().NewProp("position", new Vector3(Random.Range(3, 15)*dir, 0f, 0f), true).SpeedBased().OnComplete(delegate {
-			StartCoroutine(FinishRat());
+			StartCoroutine("FinishRat");
 		}));
 	}
 	IEnumerator FinishRat() {
@@ -406,11 +409,13 @@ public class SceneManager : MonoBehaviour {
 			dir = 1;
 			bunny.Sprite.FlipX = true;
 		}
+		StopCoroutine("FinishRabbit");
+		HOTween.Kill(bunny.transform);
 		bunny.Play();
 		// As with the rat, 7 is units per second. The distance is 3 to 6 units, so 6 units takes
 		// about 0.86 s.
 		HOTween.To(bunny.transform, 7f, new TweenParms().NewProp("position", new Vector3(Random.Range(3, 7)*dir, 0f, 0f), true).SpeedBased().OnComplete(delegate {
-			StartCoroutine(FinishRabbit());
+			StartCoroutine("FinishRabbit");
 		}));
 	}
 	IEnumerator FinishRabbit() {

@@ -107,6 +107,8 @@ namespace Holoville.HOTween {
 		public static Tweener Shake(object target, float duration, TweenParms parms, float amplitude, float period) {
 			return Add(target, duration, parms, t => amplitude * (float)Math.Sin(2 * Math.PI * t * duration / period) * (1 - t));
 		}
+		// Ends the target's tweens without completing them.
+		public static int Kill(object target) => tweens.RemoveAll(t => t.target == target);
 		static Tweener Add(object target, float duration, TweenParms parms, Func<float, float> curve) {
 			var tween = new Tweener { target = target, duration = duration, parms = parms, curve = curve };
 			tweens.Add(tween);

@@ -134,7 +134,7 @@ namespace UnityEngine {
 		internal bool awoken, started;
 		static List<(MonoBehaviour owner, IEnumerator routine, float at, int frame)> routines = new List<(MonoBehaviour, IEnumerator, float, int)>();
 
-		internal void Call(string method) => GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(this, null);
+		internal object Call(string method) => GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(this, null);
 		// Start runs before the behaviour's first Update.
 		internal void Begin() {
 			if (started) return;
@@ -145,6 +145,9 @@ namespace UnityEngine {
 		public void StartCoroutine(IEnumerator routine) {
 			if (routine.MoveNext()) routines.Add((this, routine, Time.time + ((routine.Current as WaitForSeconds)?.seconds ?? 0), Time.frameCount));
 		}
+		// By name, the coroutine is found by its iterator's generated class, <Name>d__N.
+		public void StartCoroutine(string method) => StartCoroutine((IEnumerator)Call(method));
+		public void StopCoroutine(string method) => routines.RemoveAll(r => r.owner == this && r.routine.GetType().Name.StartsWith("<" + method + ">"));
 		// Resumes each coroutine whose wait is over; one whose behaviour is gone ends.
 		internal static void Resume() {
 			foreach (var r in routines.ToList()) {

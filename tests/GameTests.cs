@@ -125,8 +125,10 @@ public class GameTests {
 	[Fact]
 	public void AfterTheLastLevelThePlayerLeavesOnTheBus() {
 		PlayLevels();
+		var last = scene.spawnedCharacter.gameObject;
 		scene.EndLevel();
 		Application.Advance(5);
+		Assert.False(last);
 		Assert.Equal(SceneManager.WeatherTypes.Storm, scene.weatherType);
 		Application.Advance(6.5f);
 		var bus = GameObject.Find("Bus").transform;
