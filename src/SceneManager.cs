@@ -53,7 +53,7 @@ public class SceneManager : MonoBehaviour {
 		// case in StartLevel. With a largest value of 6 it is [0,1,2,3,4,5,6], so seven levels.
 		// Any value added to the enum needs a matching case.
 		var enums = (Character.CharacterTypes[])System.Enum.GetValues(typeof(Character.CharacterTypes));
-		var count = (int)enums.Cast<Character.CharacterTypes>().Max();
+		var count = (int)enums.Max();
 		var nums = new int[count + 1];
 		for (int i = 0; i < count+1; i++) {
 			nums[i] = i;
