@@ -163,7 +163,7 @@ public class SceneManager : MonoBehaviour {
 		player.SetActive(true);
 		player.collider2D.isTrigger = false;
 		PlayerController.instance.canMove = true;
-		player.transform.localRotation = Quaternion.Euler(0f, 0f, 0f);
+		player.transform.localRotation = Quaternion.identity;
 		player.transform.position = new Vector3 (player.transform.position.x, 0f, player.transform.position.z);
 		// The previous character is removed before the switch, so in case 2 the stop stays empty
 		// for the 10-second wait.
@@ -232,8 +232,7 @@ public class SceneManager : MonoBehaviour {
 		// The type is written onto the prefab itself before cloning, so the clone copies it and
 		// the prefab keeps the last type set.
 		characterPrefab.characterType = type;
-		var character = Instantiate(characterPrefab, new Vector3(0,0,0), Quaternion.identity) as Character;
-		return character;
+		return Instantiate(characterPrefab, Vector3.zero, Quaternion.identity) as Character;
 	}
 
 	void StartStorm() {

@@ -206,7 +206,6 @@ namespace UnityEngine {
 		public Vector3 eulerAngles;
 		public static Quaternion identity => new Quaternion();
 		public static Quaternion Euler(Vector3 euler) => new Quaternion { eulerAngles = euler };
-		public static Quaternion Euler(float x, float y, float z) => Euler(new Vector3(x, y, z));
 	}
 	public struct Color {
 		public float r, g, b, a;
