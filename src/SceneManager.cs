@@ -138,8 +138,7 @@ public class SceneManager : MonoBehaviour {
 		PlayerController.instance.characterAnim.Stop();
 		CameraManager.instance.target = null;
 		PlayerController.instance.characterAnim.Sprite.FlipX = true;
-		// The move is relative, so the bus ends 10 units right of where it stood, easing in over 5
-		// s.
+		// The move is relative, so the bus ends 10 units right of where it stood, easing in over 5 s.
 		HOTween.To(_bus.transform, 5f, new TweenParms().Prop("position", new Vector3(10f, 0,0), true).Ease(EaseType.EaseInCubic).OnComplete(() => restart()));
 	}
 	void restart() {
